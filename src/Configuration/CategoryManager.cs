@@ -37,7 +37,7 @@ namespace Fatty.Configuration
         public static readonly string[] BaseCategories =
         {
             "Meat",
-            "Vegetable",
+            "Produce",
             "Sweet",
             "Fish",
             "Eitr",
@@ -103,6 +103,7 @@ namespace Fatty.Configuration
         {
             if (string.IsNullOrEmpty(category) || string.IsNullOrEmpty(prefabName))
                 return;
+            category = CanonicalCategory(category); // a file or caller from an older version may still say "Vegetable"
 
             if (_categoryByPrefab.TryGetValue(prefabName, out string existingCategory))
             {
@@ -231,7 +232,7 @@ namespace Fatty.Configuration
                 "BugMeatCooked"
             });
 
-            AddAll("Vegetable", new[]
+            AddAll("Produce", new[]
             {
                 "Turnip",
                 "Carrot",
@@ -408,6 +409,15 @@ namespace Fatty.Configuration
             {
                 FattyPlugin.Instance.Log.LogError($"Error saving FoodData JSON: {e.Message}");
             }
+        }
+
+        /// <summary>
+        /// The name the current version uses for <paramref name="category"/>: the older "Vegetable" is
+        /// "Produce" now; every other name comes back unchanged.
+        /// </summary>
+        public static string CanonicalCategory(string category)
+        {
+            return category == "Vegetable" ? "Produce" : category;
         }
 
         public static string GetCategoryForPrefab(string prefabName)

@@ -12,7 +12,6 @@ using HarmonyLib;
 using UnityEngine;
 using BepInEx;
 using Fatty.Configuration;
-using Fatty.Patches.Milestones;
 
 namespace Fatty.Progression
 {

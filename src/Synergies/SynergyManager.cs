@@ -9,7 +9,7 @@ namespace Fatty.Synergies
 
     /// <summary>
     /// Evaluates dietary synergies every time the player's food list is recomputed. Per-category
-    /// counts drive the synergies (Meat+Veg etc.); drinks are additionally counted via
+    /// counts drive the synergies (Meat+Produce etc.); drinks are additionally counted via
     /// <see cref="CategoryManager.IsDrinkPrefab"/>. Each active synergy's remaining time follows
     /// the foods that qualify it.
     /// </summary>
@@ -31,18 +31,18 @@ namespace Fatty.Synergies
                 bool enabled = ConfigManager.enableSynergies.Value;
                 Dictionary<string, int> counts = CountCategories(___m_foods);
 
-                bool balancedDiet = enabled && counts["Meat"] >= 1 && counts["Vegetable"] >= 1;
+                bool balancedDiet = enabled && counts["Meat"] >= 1 && counts["Produce"] >= 1;
                 bool sugarRush = enabled && counts["Sweet"] >= 3 && counts["Drink"] >= 1;
-                bool fisherman = enabled && counts["Fish"] >= 2 && counts["Vegetable"] >= 1;
+                bool fisherman = enabled && counts["Fish"] >= 2 && counts["Produce"] >= 1;
                 bool lumberjack = enabled && counts["Meat"] >= 3 && counts["Drink"] >= 1;
 
-                ApplySynergy(seman, SynergyEffects.BalancedDietHash, balancedDiet,
-                    Mathf.Min(CategoryRemaining(___m_foods, "Meat", 1), CategoryRemaining(___m_foods, "Vegetable", 1)));
-                ApplySynergy(seman, SynergyEffects.SugarRushHash, sugarRush,
+                ApplyTimedEffect(seman, SynergyEffects.BalancedDietHash, balancedDiet,
+                    Mathf.Min(CategoryRemaining(___m_foods, "Meat", 1), CategoryRemaining(___m_foods, "Produce", 1)));
+                ApplyTimedEffect(seman, SynergyEffects.SugarRushHash, sugarRush,
                     Mathf.Min(CategoryRemaining(___m_foods, "Sweet", 3), DrinkRemaining(___m_foods, 1)));
-                ApplySynergy(seman, SynergyEffects.FishermanHash, fisherman,
-                    Mathf.Min(CategoryRemaining(___m_foods, "Fish", 2), CategoryRemaining(___m_foods, "Vegetable", 1)));
-                ApplySynergy(seman, SynergyEffects.LumberjackHash, lumberjack,
+                ApplyTimedEffect(seman, SynergyEffects.FishermanHash, fisherman,
+                    Mathf.Min(CategoryRemaining(___m_foods, "Fish", 2), CategoryRemaining(___m_foods, "Produce", 1)));
+                ApplyTimedEffect(seman, SynergyEffects.LumberjackHash, lumberjack,
                     Mathf.Min(CategoryRemaining(___m_foods, "Meat", 3), DrinkRemaining(___m_foods, 1)));
                 DrinkBuffs.Evaluate(__instance, seman, ___m_foods);
             }
@@ -83,13 +83,34 @@ namespace Fatty.Synergies
             return counts;
         }
 
+        // Effects whose activation reached the Max Effect Duration ceiling; each stays off until it
+        // stops qualifying.
+        private static readonly HashSet<int> _spent = new HashSet<int>();
+
         /// <summary>
-        /// Adds the synergy effect when it qualifies and is missing, removes it when it no longer
-        /// qualifies, and refreshes its remaining time while it qualifies.
+        /// Adds the effect (a synergy, a drink draught or Drunk) when it qualifies and is missing,
+        /// removes it when it no longer qualifies, and refreshes its remaining time while it
+        /// qualifies. Max Effect Duration (minutes, 0 = no ceiling) bounds one activation: on reaching
+        /// it the effect ends even while it still qualifies, and stays gone until it stops qualifying
+        /// and qualifies again.
         /// </summary>
-        private static void ApplySynergy(SEMan seman, int nameHash, bool qualified, float remaining)
+        public static void ApplyTimedEffect(SEMan seman, int nameHash, bool qualified, float remaining)
         {
             if (nameHash == 0) return;
+
+            float ceiling = ConfigManager.maxEffectDuration.Value * 60f;
+            if (!qualified || ceiling <= 0f)
+                _spent.Remove(nameHash);
+            StatusEffect current = qualified && ceiling > 0f ? seman.GetStatusEffect(nameHash) : null;
+            if (current != null)
+            {
+                // Measured on the activation's own clock. Its time-to-live is kept 1 s past the
+                // ceiling, so this check, not the expiry, ends the activation and marks it spent.
+                float left = ceiling - current.GetDuration();
+                if (left <= 0f) _spent.Add(nameHash);
+                remaining = Mathf.Min(remaining, left + 1f);
+            }
+            qualified = qualified && !_spent.Contains(nameHash);
 
             bool active = seman.HaveStatusEffect(nameHash);
             if (qualified && !active)
