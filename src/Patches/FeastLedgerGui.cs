@@ -91,6 +91,8 @@ namespace Fatty.Patches
 
         // styles
         private static bool _stylesReady;
+        // The font size delta the styles below were built with.
+        private static int _stylesDelta;
         private static GUIStyle _windowStyle;
         private static GUIStyle _closedPillStyle;
         private static GUIStyle _toggleBtnStyle;
@@ -367,19 +369,19 @@ namespace Fatty.Patches
         }
 
         /// <summary>
-        /// The box paints the background and the button with the same style handles clicks.
-        /// Dragging works on the same rect through GUI.DragWindow, after the button has had its
-        /// chance at the event.
+        /// The box paints the background and the button with the same style draws the text.
+        /// GUI.DragWindow comes first so it gets the press (a button would take it and the pill
+        /// could never be dragged); the click itself is found by HandleClosedPillClick.
         /// </summary>
         private static void DrawClosedPill()
         {
             Rect box = new Rect(0f, 0f, ClosedWidth, ClosedHeight);
             GUI.Box(box, GUIContent.none, _closedPillStyle);
+            GUI.DragWindow(box);
             if (GUI.Button(box, "▲ FEAST", _closedPillStyle))
             {
                 _open = true;
             }
-            GUI.DragWindow(box);
         }
 
         private static void DrawStomachSection()
@@ -680,11 +682,11 @@ namespace Fatty.Patches
 
         /// <summary>
         /// Built on the first Draw call, which runs during GUI drawing, where Unity allows GUI.skin
-        /// to be read. The result is then reused for the rest of the session.
+        /// to be read. The result is then reused until the font size delta setting changes.
         /// </summary>
         private static void EnsureStyles()
         {
-            if (_stylesReady) return;
+            if (_stylesReady && _stylesDelta == ConfigManager.feastLedgerFontSizeDelta.Value) return;
 
             GiltFrameTheme.EnsureBuilt();
 
@@ -732,10 +734,11 @@ namespace Fatty.Patches
             _wrappingValueStyle = new GUIStyle(GiltFrameTheme.Value)   { wordWrap = true };
             _wrappingHeaderStyle = new GUIStyle(GiltFrameTheme.Header) { wordWrap = true };
 
+            _stylesDelta = ConfigManager.feastLedgerFontSizeDelta.Value;
             _stylesReady = true;
         }
 
-        private static Texture2D MakeTex(Color c)
+        internal static Texture2D MakeTex(Color c)
         {
             Texture2D t = new Texture2D(1, 1, TextureFormat.RGBA32, false);
             // HideAndDontSave keeps the generated texture out of the hierarchy and from being

@@ -59,10 +59,10 @@ namespace Fatty.Patches
             int delta = ConfigManager.feastLedgerFontSizeDelta.Value;
             if (_built && delta == _builtDelta) return;
 
-            if (_fillTex == null) _fillTex = MakeTex(PanelColor);
-            if (_goldTex == null) _goldTex = MakeTex(Gold);
-            if (_goldDimTex == null) _goldDimTex = MakeTex(GoldDim);
-            if (_goldBrightTex == null) _goldBrightTex = MakeTex(GoldBright);
+            if (_fillTex == null) _fillTex = FeastLedgerGui.MakeTex(PanelColor);
+            if (_goldTex == null) _goldTex = FeastLedgerGui.MakeTex(Gold);
+            if (_goldDimTex == null) _goldDimTex = FeastLedgerGui.MakeTex(GoldDim);
+            if (_goldBrightTex == null) _goldBrightTex = FeastLedgerGui.MakeTex(GoldBright);
 
             Title = MakeStyle(TitleSize + delta, Gold, true);
             Title.alignment = TextAnchor.MiddleLeft;
@@ -145,16 +145,6 @@ namespace Fatty.Patches
             if (bold) style.fontStyle = FontStyle.Bold;
             style.normal.textColor = color;
             return style;
-        }
-
-        // 1x1 solid colour texture, kept out of the scene and across scene changes.
-        private static Texture2D MakeTex(Color c)
-        {
-            Texture2D t = new Texture2D(1, 1, TextureFormat.RGBA32, false);
-            t.hideFlags = HideFlags.HideAndDontSave;
-            t.SetPixel(0, 0, c);
-            t.Apply();
-            return t;
         }
     }
 }

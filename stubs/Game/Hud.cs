@@ -164,7 +164,7 @@ public class Hud : MonoBehaviour
         m_damageFlashes++;
     }
 
-    // Host hook: the food slots and status icons as drawn, and the health bar's sizes.
+    // Host hook: the food slots and status icons as drawn, the health bar's sizes and how often DamageFlash ran.
     public string Describe()
     {
         var sb = new StringBuilder();
@@ -205,18 +205,37 @@ public class Hud : MonoBehaviour
             sb.AppendLine();
         }
 
+        // The slot wrappers that hold their place in the food strip (an empty one keeps its space),
+        // with where each sits.
+        sb.Append("slots ").Append(m_foodIcons.Length).Append(" shown");
+        var shown = new StringBuilder();
+        int shownCount = 0;
+        foreach (Image icon in m_foodIcons)
+        {
+            if (icon != null && icon.transform.parent is RectTransform slot && slot.gameObject.activeInHierarchy)
+            {
+                shownCount++;
+                shown.Append(' ').Append(Format(slot.anchoredPosition.x)).Append(',').Append(Format(slot.anchoredPosition.y));
+            }
+        }
+        sb.Append(' ').Append(shownCount).Append(" at").Append(shown).AppendLine();
+
         foreach (RectTransform icon in m_statusEffects)
         {
             Transform timeBar = icon.Find("TimeBar");
             Transform cooldown = icon.Find("Cooldown");
             sb.Append("status ").Append(icon.Find("Name").GetComponent<TMP_Text>().text)
                 .Append(" timebar ").Append(timeBar.gameObject.activeSelf ? "on" : "off")
-                .Append(" cooldown ").Append(cooldown.gameObject.activeSelf ? "on " + cooldown.GetComponent<TMP_Text>().text : "off")
+                .Append(" cooldown ").Append(cooldown.gameObject.activeSelf ? "on " + cooldown.GetComponent<TMP_Text>().text : "off");
+            Sprite sprite = icon.GetComponent<Image>().sprite;
+            Texture2D texture = sprite != null ? sprite.texture : null;
+            sb.Append(" icon ").Append(texture != null ? texture.name + " " + texture.width + "x" + texture.height : "-")
                 .AppendLine();
         }
 
         sb.Append("healthbar ").Append(m_foodBarRoot.sizeDelta.x.ToString("0.##", CultureInfo.InvariantCulture))
             .Append(" base ").Append(m_foodBaseBar.sizeDelta.x.ToString("0.##", CultureInfo.InvariantCulture));
+        sb.AppendLine().Append("damage flashes ").Append(m_damageFlashes);
         return sb.ToString();
     }
 
@@ -236,6 +255,12 @@ public class Hud : MonoBehaviour
         var go = new GameObject(name, typeof(RectTransform));
         go.transform.SetParent(parent, false);
         return (RectTransform)go.transform;
+    }
+
+    // Adding 0 turns -0 into 0.
+    private static string Format(float v)
+    {
+        return (v + 0f).ToString("0.##", CultureInfo.InvariantCulture);
     }
 
     private static string Format(Color c)

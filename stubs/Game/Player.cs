@@ -285,6 +285,14 @@ public class Player : Character
             return CanEat(item, true);
         }
 
+        // A drink whose effect is still running cannot be drunk again until it wears off.
+        StatusEffect effect = item.m_shared.m_consumeStatusEffect;
+        if (effect != null && GetSEMan().HaveStatusEffect(effect.NameHash()))
+        {
+            Message(MessageHud.MessageType.Center, "You cannot consume this yet");
+            return false;
+        }
+
         return true;
     }
 

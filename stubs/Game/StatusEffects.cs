@@ -1,5 +1,5 @@
 // Stand-in for the game's status effects (global namespace): StatusEffect, its stat-changing
-// SE_Stats, the per-character manager SEMan and the EffectList of visual prefabs. Effects are
+// SE_Stats, Pukeberries' SE_Puke, the per-character manager SEMan and the EffectList of visual prefabs. Effects are
 // identified by NameHash(), a stable hash of the object's name.
 using System.Collections.Generic;
 using UnityEngine;
@@ -56,6 +56,11 @@ public class StatusEffect : ScriptableObject
     {
         m_time = 0f;
     }
+
+    // Called once when the effect starts on a character.
+    public virtual void Setup(Character character)
+    {
+    }
 }
 
 // A status effect that changes the character's stats. Multipliers start at 1, additions and
@@ -94,6 +99,15 @@ public class SE_Stats : StatusEffect
     public float m_armorMultiplier = 1f;
 }
 
+// Pukeberries' effect: when it starts on a player, the player throws up (Player.RemoveOneFood).
+public class SE_Puke : SE_Stats
+{
+    public override void Setup(Character character)
+    {
+        (character as Player)?.RemoveOneFood();
+    }
+}
+
 // The status effects attached to one character. Effects are added by name hash from the ObjectDB
 // templates; each character gets its own copy, the template itself is never attached.
 public class SEMan
@@ -129,6 +143,7 @@ public class SEMan
         se.name = template.name;
         se.ResetTime();
         m_statusEffects.Add(se);
+        se.Setup(m_character);
         if (!string.IsNullOrEmpty(se.m_startMessage))
         {
             m_character.Message(se.m_startMessageType, se.m_startMessage);

@@ -55,7 +55,10 @@ namespace Host
             new GameObject("Hud").AddComponent<Hud>();
             new GameObject("Chat").AddComponent<Chat>();
             var camera = new GameObject("Main Camera");
-            camera.AddComponent<PostProcessingBehaviour>().profile = new PostProcessingProfile();
+            var cameraProfile = new PostProcessingProfile();
+            // The game puts the user's graphics setting on the camera's motion blur.
+            cameraProfile.motionBlur.enabled = GraphicsSettingsManager.Instance.ActiveSettings.m_motionBlur;
+            camera.AddComponent<PostProcessingBehaviour>().profile = cameraProfile;
             camera.AddComponent<CameraEffects>();
 
             var playerObject = new GameObject("Player");
@@ -128,6 +131,8 @@ namespace Host
             UnityEngine.Object.Destroy(Chainloader.ManagerObject);
             if (ZNet.instance != null) UnityEngine.Object.Destroy(ZNet.instance.gameObject);
             FlushMessages();
+            // The camera as the unloaded plug-in left it.
+            _out.WriteLine(Blur());
             _out.WriteLine("bye");
             _out.Flush();
         }
@@ -202,18 +207,55 @@ namespace Host
             {
                 sb.AppendLine(F($"food {f.m_name} time {f.m_time:0.#} hp {f.m_health:0.##} stamina {f.m_stamina:0.##} eitr {f.m_eitr:0.##}"));
             }
+            // Objects attached to the player (effects played on it), until they are destroyed.
+            for (int i = 0; i < p.transform.childCount; i++) sb.AppendLine("attached " + p.transform.GetChild(i).gameObject.name);
             foreach (StatusEffect se in p.GetSEMan().GetStatusEffects())
             {
                 string left = se.m_ttl > 0f ? F($"{se.m_ttl - se.GetDuration():0.#}s") : "permanent";
                 sb.AppendLine($"effect {se.name} {left}");
+                string values = Values(se);
+                if (values.Length > 0) sb.AppendLine($"values {se.name}{values}");
             }
             foreach (KeyValuePair<string, string> kv in p.m_customData.OrderBy(kv => kv.Key, StringComparer.Ordinal))
             {
                 sb.AppendLine($"data {kv.Key} = {kv.Value}");
             }
-            PostProcessingProfile profile = CameraEffects.instance.GetComponent<PostProcessingBehaviour>().profile;
-            MotionBlurModel blur = profile.motionBlur;
-            sb.AppendLine(F($"blur {(blur.enabled ? "on" : "off")} shutter {blur.settings.shutterAngle:0.#} blending {blur.settings.frameBlending:0.###} samples {blur.settings.sampleCount}"));
+            sb.AppendLine(Blur());
+            return sb.ToString();
+        }
+
+        // The camera's motion blur as the post-processing profile holds it.
+        private static string Blur()
+        {
+            MotionBlurModel blur = CameraEffects.instance.GetComponent<PostProcessingBehaviour>().profile.motionBlur;
+            return F($"blur {(blur.enabled ? "on" : "off")} shutter {blur.settings.shutterAngle:0.#} blending {blur.settings.frameBlending:0.###} samples {blur.settings.sampleCount}");
+        }
+
+        // What a stat effect changes: every value that differs from the neutral one.
+        private static string Values(StatusEffect se)
+        {
+            if (se is not SE_Stats s) return "";
+            var sb = new StringBuilder();
+            void Mul(string name, float value)
+            {
+                if (value != 1f) sb.Append(F($" {name} x{value:0.###}"));
+            }
+            void Add(string name, float value)
+            {
+                if (value != 0f) sb.Append(F($" {name} {value:+0.###;-0.###}"));
+            }
+            Mul("health-regen", s.m_healthRegenMultiplier);
+            Mul("stamina-regen", s.m_staminaRegenMultiplier);
+            Mul("eitr-regen", s.m_eitrRegenMultiplier);
+            if (s.m_skillLevel != Skills.SkillType.None) Add(s.m_skillLevel.ToString(), s.m_skillLevelModifier);
+            if (s.m_skillLevel2 != Skills.SkillType.None) Add(s.m_skillLevel2.ToString(), s.m_skillLevelModifier2);
+            if (s.m_modifyAttackSkill != Skills.SkillType.None) Mul("damage-" + s.m_modifyAttackSkill, s.m_damageModifier);
+            Add("speed", s.m_speedModifier);
+            Add("swim-speed", s.m_swimSpeedModifier);
+            Add("swim-stamina", s.m_swimStaminaUseModifier);
+            Add("stagger", s.m_staggerModifier);
+            Add("block-stamina", s.m_blockStaminaUseModifier);
+            Add("carry", s.m_addMaxCarryWeight);
             return sb.ToString();
         }
 

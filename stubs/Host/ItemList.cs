@@ -35,11 +35,12 @@ namespace Host
                 Localization.instance.AddWord(shared.m_name.TrimStart('$'), e.GetProperty("display").GetString());
                 if (e.TryGetProperty("effect", out JsonElement effect))
                 {
-                    SE_Stats se = ScriptableObject.CreateInstance<SE_Stats>();
+                    SE_Stats se = effect.TryGetProperty("class", out JsonElement cls) && cls.GetString() == nameof(SE_Puke)
+                        ? ScriptableObject.CreateInstance<SE_Puke>() : ScriptableObject.CreateInstance<SE_Stats>();
                     foreach (JsonProperty p in effect.EnumerateObject())
                     {
                         if (p.Name == "name") se.name = p.Value.GetString();
-                        else typeof(SE_Stats).GetField(p.Name).SetValue(se, p.Value.GetSingle());
+                        else if (p.Name != "class") typeof(SE_Stats).GetField(p.Name).SetValue(se, p.Value.GetSingle());
                     }
                     se.m_name = shared.m_name;
                     se.m_startEffects = new EffectList();

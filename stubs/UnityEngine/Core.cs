@@ -17,7 +17,16 @@ namespace UnityEngine
         private int _id = ++_nextId;
         internal bool _destroyed;
 
-        public string name { get; set; } = "";
+        private string _name = "";
+
+        /// <summary>A component's name is its GameObject's, as in Unity.</summary>
+        public string name
+        {
+            get => NameOwner._name;
+            set => NameOwner._name = value;
+        }
+
+        internal virtual Object NameOwner => this;
         public HideFlags hideFlags { get; set; }
 
         public int GetInstanceID() => _id;
@@ -100,6 +109,8 @@ namespace UnityEngine
     public class Component : Object
     {
         internal GameObject _gameObject;
+
+        internal override Object NameOwner => (Object)_gameObject ?? this;
 
         public GameObject gameObject => _gameObject;
         public Transform transform => _gameObject?.transform;
@@ -189,7 +200,6 @@ namespace UnityEngine
         public Component AddComponent(Type type)
         {
             var c = (Component)Activator.CreateInstance(type, true);
-            c.name = name;
             Attach(c);
             if (c is MonoBehaviour mb) Engine.Register(mb);
             CallMessage(c, "Awake");

@@ -164,9 +164,7 @@ namespace UnityEngine
         /// <summary>The last Repaint pass as text, one draw a line.</summary>
         public static string Describe()
         {
-            StringBuilder sb = new StringBuilder();
-            foreach (DrawCall call in LastRepaint) sb.Append(call).Append('\n');
-            return sb.ToString();
+            return string.Join("\n", LastRepaint);
         }
 
         /// <summary>Used by buttons: true once for the first button whose text contains the queued text.</summary>
