@@ -91,8 +91,6 @@ namespace Fatty.Patches
 
         // styles
         private static bool _stylesReady;
-        // The font size delta the styles below were built with.
-        private static int _stylesDelta;
         private static GUIStyle _windowStyle;
         private static GUIStyle _closedPillStyle;
         private static GUIStyle _toggleBtnStyle;
@@ -682,11 +680,11 @@ namespace Fatty.Patches
 
         /// <summary>
         /// Built on the first Draw call, which runs during GUI drawing, where Unity allows GUI.skin
-        /// to be read. The result is then reused until the font size delta setting changes.
+        /// to be read. The result is then reused for the rest of the session.
         /// </summary>
         private static void EnsureStyles()
         {
-            if (_stylesReady && _stylesDelta == ConfigManager.feastLedgerFontSizeDelta.Value) return;
+            if (_stylesReady) return;
 
             GiltFrameTheme.EnsureBuilt();
 
@@ -734,7 +732,6 @@ namespace Fatty.Patches
             _wrappingValueStyle = new GUIStyle(GiltFrameTheme.Value)   { wordWrap = true };
             _wrappingHeaderStyle = new GUIStyle(GiltFrameTheme.Header) { wordWrap = true };
 
-            _stylesDelta = ConfigManager.feastLedgerFontSizeDelta.Value;
             _stylesReady = true;
         }
 

@@ -1,10 +1,8 @@
 /*
  * The Feast Ledger's gilded look: a dark panel fill inside a double gold frame, gold title text
  * over a drop shadow, thin gold rules, and the text styles the ledger lays its body out with.
- * EnsureBuilt builds the styles during an OnGUI call. Every font size adds the Feast Ledger Font
- * Size Delta setting, and the styles are built again once that setting differs from the value
- * they were built with; the panel fill checks this each time the open panel is drawn. The fills
- * are plain 1x1 textures stretched by GUI.DrawTexture.
+ * EnsureBuilt builds the styles once, during an OnGUI call; every font size adds the Feast Ledger
+ * Font Size Delta setting. The fills are plain 1x1 textures stretched by GUI.DrawTexture.
  */
 using UnityEngine;
 using Fatty.Configuration;
@@ -43,26 +41,21 @@ namespace Fatty.Patches
         public static GUIStyle Note { get; private set; }
 
         private static bool _built;
-        // The font size delta the current styles were built with.
-        private static int _builtDelta;
         private static Texture2D _fillTex;
         private static Texture2D _goldTex;
         private static Texture2D _goldDimTex;
         private static Texture2D _goldBrightTex;
 
-        /// <summary>
-        /// Builds the styles and textures on the first call, and the styles again whenever the font
-        /// size delta setting no longer matches the one they were built with.
-        /// </summary>
+        /// <summary>Builds the styles and textures on the first call.</summary>
         public static void EnsureBuilt()
         {
+            if (_built) return;
             int delta = ConfigManager.feastLedgerFontSizeDelta.Value;
-            if (_built && delta == _builtDelta) return;
 
-            if (_fillTex == null) _fillTex = FeastLedgerGui.MakeTex(PanelColor);
-            if (_goldTex == null) _goldTex = FeastLedgerGui.MakeTex(Gold);
-            if (_goldDimTex == null) _goldDimTex = FeastLedgerGui.MakeTex(GoldDim);
-            if (_goldBrightTex == null) _goldBrightTex = FeastLedgerGui.MakeTex(GoldBright);
+            _fillTex = FeastLedgerGui.MakeTex(PanelColor);
+            _goldTex = FeastLedgerGui.MakeTex(Gold);
+            _goldDimTex = FeastLedgerGui.MakeTex(GoldDim);
+            _goldBrightTex = FeastLedgerGui.MakeTex(GoldBright);
 
             Title = MakeStyle(TitleSize + delta, Gold, true);
             Title.alignment = TextAnchor.MiddleLeft;
@@ -70,7 +63,6 @@ namespace Fatty.Patches
             Value = MakeStyle(ValueSize + delta, TextColor, false);
             Note = MakeStyle(NoteSize + delta, NoteColor, false);
 
-            _builtDelta = delta;
             _built = true;
         }
 

@@ -101,12 +101,13 @@ namespace Fatty.Synergies
             float ceiling = ConfigManager.maxEffectDuration.Value * 60f;
             if (!qualified || ceiling <= 0f)
                 _spent.Remove(nameHash);
-            StatusEffect current = qualified && ceiling > 0f ? seman.GetStatusEffect(nameHash) : null;
-            if (current != null)
+            else
             {
-                // Measured on the activation's own clock. Its time-to-live is kept 1 s past the
-                // ceiling, so this check, not the expiry, ends the activation and marks it spent.
-                float left = ceiling - current.GetDuration();
+                // Measured on the activation's own clock (0 for one that starts now). Its
+                // time-to-live is kept 1 s past the ceiling, so this check, not the expiry, ends the
+                // activation and marks it spent.
+                StatusEffect current = seman.GetStatusEffect(nameHash);
+                float left = ceiling - (current != null ? current.GetDuration() : 0f);
                 if (left <= 0f) _spent.Add(nameHash);
                 remaining = Mathf.Min(remaining, left + 1f);
             }

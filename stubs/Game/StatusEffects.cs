@@ -210,28 +210,6 @@ public class SEMan
         }
     }
 
-    public void ModifyStaminaRegen(ref float staminaMultiplier)
-    {
-        foreach (StatusEffect se in m_statusEffects)
-        {
-            if (se is SE_Stats stats)
-            {
-                staminaMultiplier *= stats.m_staminaRegenMultiplier;
-            }
-        }
-    }
-
-    public void ModifyEitrRegen(ref float eitrMultiplier)
-    {
-        foreach (StatusEffect se in m_statusEffects)
-        {
-            if (se is SE_Stats stats)
-            {
-                eitrMultiplier *= stats.m_eitrRegenMultiplier;
-            }
-        }
-    }
-
     public void ModifyMaxCarryWeight(ref float limit)
     {
         foreach (StatusEffect se in m_statusEffects)

@@ -88,7 +88,7 @@ namespace Fatty.Tests
                 "label 'Meat: 2 eaten  -  tier 1, +10 carry weight'", "label 'Sweet: 0 eaten'", "label 'Eitr: 1 eaten'",
                 "label 'Fish: 0 eaten'", "label 'Produce: 2 eaten  -  tier 1, +2% regen (health/stamina/eitr)'",
                 "label 'Unclassified: 1 eaten  -  counts toward Fatness only",
-                "label 'Fatness (all foods): 6 eaten  -  tier 1, +5 max health' @(21,489.6 582x27.8) size=17 bold",
+                "label 'Fatness (all foods): 6 eaten  -  tier 1, +5 max health' @(21,442.4 582x27.8) size=17 bold",
                 "label 'Cooked boar meat   x2'", "label 'Carrot   x2'", "label 'Lefse   x1'", "label 'Magecap   x1'",
             })
             {
@@ -128,12 +128,12 @@ namespace Fatty.Tests
                 "mouse 320 120 down", "mouse 520 320 move", "wait 0.1", "gui"));
             Assert.Contains("button '▲ FEAST' @(300,100 110x30) size=21 bold", next[0]);
             Assert.StartsWith("window @(300,100 340x280)", next[1]);
-            Assert.Contains("'THE FEAST LEDGER' @(332,128 254x34) size=26 bold", next[1]);
-            Assert.Contains("label 'Stomach' @(320,174 89.25x35.4) size=21 bold", next[1]);
-            Assert.Contains("label 'An empty stomach is no way to live.' @(320,209.4 300x", next[1]);
-            Assert.Contains("size=18", next[1]);
-            Assert.Contains("button '▶ Getting Fat'", next[1]);
-            Assert.Contains("size=21", next[1].Split('\n').First(l => l.Contains("Getting Fat")));
+            // Title 20, headers 15, notes 12, each plus 6.
+            Assert.Contains("label 'THE FEAST LEDGER' @(332,126 252x34) size=26 bold", next[1]);
+            Assert.Contains("label 'Stomach' @(320,172 84.85x33.4) size=21 bold", next[1]);
+            Assert.Contains("button '▼' @(588,128 28x34) size=21 bold", next[1]);
+            Assert.Contains("label 'An empty stomach is no way to live.' @(320,205.4 300x29.2) size=18", next[1]);
+            Assert.Contains("button '▶ Getting Fat' @(320,242.6 300x33.4) size=21 bold", next[1]);
             Assert.StartsWith("window @(500,300 340x280)", next[2]);
             Assert.Contains("Food Breakdown Panel X = 300", File.ReadAllText(run.CfgPath));
         }

@@ -142,18 +142,20 @@ namespace Fatty.Tests
         {
             using var run = Short();
             run.Set("4 - Synergies", "Max Effect Duration", "0.05").Set("9 - Drink Buffs", "Drunk Stacks Required", "2");
-            string[] s = Stats(run.Run("eat MeadTasty 2", "wait 2", "stats", "wait 2", "stats", "wait 57", "stats",
+            string[] s = Stats(run.Run("eat MeadTasty 2", "stats", "wait 2", "stats", "wait 2", "stats", "wait 57", "stats",
                 "eat MeadTasty", "wait 0.1", "stats"));
-            Assert.NotNull(Left(s[0], "Drunk"));
-            Assert.NotNull(Left(s[0], "RevelersDraught"));
+            // Capped from the start (the mead lasts 60 s); the 1 s past the ceiling is never reached.
+            Near(4, Left(s[0], "Drunk"));
+            Near(2, Left(s[1], "Drunk"));
+            Near(2, Left(s[1], "RevelersDraught"));
             // 3 s reached: both end though both recipes still hold.
-            Assert.Null(Left(s[1], "Drunk"));
-            Assert.Null(Left(s[1], "RevelersDraught"));
-            Assert.Equal(2, HostRun.Lines(s[1], "food MeadTasty").Length);
-            // One mead ran out (Drunk's recipe stopped); a new one meets it again. Reveler's never stopped.
             Assert.Null(Left(s[2], "Drunk"));
-            Assert.NotNull(Left(s[3], "Drunk"));
-            Assert.Null(Left(s[3], "RevelersDraught"));
+            Assert.Null(Left(s[2], "RevelersDraught"));
+            Assert.Equal(2, HostRun.Lines(s[2], "food MeadTasty").Length);
+            // One mead ran out (Drunk's recipe stopped); a new one meets it again. Reveler's never stopped.
+            Assert.Null(Left(s[3], "Drunk"));
+            Assert.NotNull(Left(s[4], "Drunk"));
+            Assert.Null(Left(s[4], "RevelersDraught"));
 
             run.Set("4 - Synergies", "Max Effect Duration", "0"); // no ceiling
             Near(56, Left(Stats(run.Run("eat MeadTasty 2", "wait 4", "stats"))[0], "Drunk"));
