@@ -1,6 +1,6 @@
 // Stand-in for the game's Character class (global namespace): the living creature that owns a
-// status-effect manager, health and messages. Only what src/ calls, plus the health fields and
-// heal record the host prints.
+// status-effect manager, health and messages. Only what src/ calls, plus the health fields the
+// host prints.
 using UnityEngine;
 
 public class Character : MonoBehaviour
@@ -8,10 +8,6 @@ public class Character : MonoBehaviour
     // Current and maximum health; Player.UpdateFood sets the maximum from its food totals.
     public float m_health = 25f;
     public float m_maxHealth = 25f;
-
-    // Host hooks: the last heal asked for and the sum of all heals asked for.
-    public float m_lastHeal;
-    public float m_totalHealed;
 
     // Host hook: half the character's width, used to size effects.
     public float m_radius = 0.5f;
@@ -37,8 +33,6 @@ public class Character : MonoBehaviour
     // Raises health by hp, never above the maximum.
     public void Heal(float hp, bool showText = true)
     {
-        m_lastHeal = hp;
-        m_totalHealed += hp;
         m_health = Mathf.Min(m_health + Mathf.Max(0f, hp), m_maxHealth);
     }
 

@@ -77,7 +77,6 @@ namespace UnityEngine
             else obj._destroyed = true;
         }
 
-        public static void DestroyImmediate(Object obj) => Destroy(obj);
 
         internal static void CallMessage(object target, string method)
         {

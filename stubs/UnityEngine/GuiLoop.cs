@@ -89,14 +89,8 @@ namespace UnityEngine
         private static string _click;
         private static bool _running;
 
-        /// <summary>Host hook: the GUI.matrix each pass starts with (identity unless the host mimics UI scaling).</summary>
-        public static Matrix4x4 StartMatrix { get; set; } = Matrix4x4.identity;
-
         /// <summary>The draws of the last Repaint pass, in drawing order.</summary>
         public static IReadOnlyList<DrawCall> LastRepaint { get; private set; } = new List<DrawCall>();
-
-        /// <summary>Text of a queued click that no button took during the frame after it was queued.</summary>
-        public static string MissedClick { get; private set; }
 
         /// <summary>
         /// Host hook: a mouse event at GUI coordinates (top-left origin) for the next frame; action
@@ -115,7 +109,6 @@ namespace UnityEngine
         public static void QueueClick(string text)
         {
             _click = text;
-            MissedClick = null;
         }
 
         /// <summary>Called by Engine.Frame once a frame; invokeOnGui calls every OnGUI.</summary>
@@ -153,11 +146,7 @@ namespace UnityEngine
             finally
             {
                 _running = false;
-                if (_click != null)
-                {
-                    MissedClick = _click;
-                    _click = null;
-                }
+                _click = null;
             }
         }
 
@@ -180,9 +169,9 @@ namespace UnityEngine
         {
             Vector3 m = Input.mousePosition;
             Vector2 guiMouse = new Vector2(m.x, Screen.height - m.y);
-            GuiState.BeginPass(StartMatrix);
+            GuiState.BeginPass(Matrix4x4.identity);
             int clicks = type == EventType.MouseDown || type == EventType.MouseUp ? 1 : 0;
-            Event.current = new Event(type, StartMatrix.Unapply(guiMouse), 0, clicks);
+            Event.current = new Event(type, Matrix4x4.identity.Unapply(guiMouse), 0, clicks);
             List<DrawCall> recording = type == EventType.Repaint ? new List<DrawCall>() : null;
             GuiState.Recording = recording;
             try

@@ -255,12 +255,6 @@ namespace UnityEngine
 
         public static Matrix4x4 identity => new Matrix4x4 { m00 = 1f, m11 = 1f, m22 = 1f, m33 = 1f };
 
-        /// <summary>A scaling matrix (lets the host mimic the game's UI scaling of GUI.matrix).</summary>
-        public static Matrix4x4 Scale(Vector3 v)
-        {
-            return new Matrix4x4 { m00 = v.x, m11 = v.y, m22 = v.z, m33 = 1f };
-        }
-
         /// <summary>GUI space to screen: the x/y affine part applied to a point.</summary>
         internal Vector2 Apply(Vector2 p)
         {
