@@ -10,7 +10,7 @@ namespace Fatty.Compat
             if (FoodDurationMultiplierCompat.IsInstalled && !FoodDurationMultiplierCompat.ResolveFailed)
             {
                 float multiplier = FoodDurationMultiplierCompat.GetDurationMultiplier();
-                if (multiplier > 0f)
+                if (multiplier > 0f && !FoodDurationMultiplierCompat.ResolveFailed)
                     return multiplier;
             }
 

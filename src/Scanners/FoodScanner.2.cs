@@ -138,7 +138,7 @@ namespace Fatty.Scanners
                 FattyPlugin.Instance.Log.LogInfo("Scanning ObjectDB for custom food items...");
 
                 ObjectDB db = ObjectDB.instance;
-                if (db == null || db.m_items == null)
+                if (db == null || db.m_items == null || db.m_items.Count == 0)
                 {
                     FattyPlugin.Instance.Log.LogInfo(
                         "Fatty: ObjectDB not populated yet; deferring food scan until player spawn.");

@@ -98,7 +98,7 @@ namespace Fatty.Scanners
                 ObjectDB db = ObjectDB.instance;
                 // ObjectDB can be null/empty when ZNetScene.Awake runs before the game registers
                 // prefabs; _hasScanned stays false so a retry at player spawn can fire.
-                if (db == null || db.m_items == null)
+                if (db == null || db.m_items == null || db.m_items.Count == 0)
                 {
                     FattyPlugin.Instance.Log.LogInfo("Fatty: ObjectDB not populated yet; deferring food scan until player spawn.");
                     _hasScanned = false;

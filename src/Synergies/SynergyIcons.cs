@@ -255,7 +255,8 @@ namespace Fatty.Synergies
                 }
                 case Emblem.Tree:
                 {
-                    // Triangular crown + trunk.
+                    // Triangular crown + trunk, authored top-down; texture rows start at the bottom.
+                    ny = -ny;
                     const float top = -0.50f;
                     const float bot = 0.30f;
                     if (Between(ny, top, bot))

@@ -46,12 +46,14 @@ namespace Host
             // HUD, camera and UI, then the local player's spawn.
             var menuDb = new GameObject("ObjectDB_menu").AddComponent<ObjectDB>();
             ItemList.Fill(menuDb, Path.Combine(AppContext.BaseDirectory, "items.json"));
-            new GameObject("_GameMain").AddComponent<ObjectDB>().CopyOtherDB(menuDb);
-            UnityEngine.Object.Destroy(menuDb.gameObject);
+            var worldDb = new GameObject("_GameMain").AddComponent<ObjectDB>();
+            if (!_options.LateItems) worldDb.CopyOtherDB(menuDb);
 
             ZNet.SetServer(_options.Server);
             new GameObject("ZNet").AddComponent<ZNet>();
             new GameObject("ZNetScene").AddComponent<ZNetScene>();
+            if (_options.LateItems) worldDb.CopyOtherDB(menuDb);
+            UnityEngine.Object.Destroy(menuDb.gameObject);
             new GameObject("Hud").AddComponent<Hud>();
             new GameObject("Chat").AddComponent<Chat>();
             var camera = new GameObject("Main Camera");

@@ -6,6 +6,7 @@
  *   --plugins A,B       other add-ons' stand-ins to load first: durations, cuisine
  *   --player NAME       the local player's name (default Hero)
  *   --dt SECONDS        the frame time (default 0.1)
+ *   --late-items        the world's item database is filled after ZNetScene.Awake
  */
 using System;
 using System.IO;
@@ -26,6 +27,7 @@ namespace Host
                     case "--client": options.Server = false; break;
                     case "--plugins": options.Plugins = args[++i].Split(',', StringSplitOptions.RemoveEmptyEntries); break;
                     case "--player": options.PlayerName = args[++i]; break;
+                    case "--late-items": options.LateItems = true; break;
                     case "--dt": options.FrameTime = float.Parse(args[++i], System.Globalization.CultureInfo.InvariantCulture); break;
                     default:
                         System.Console.Error.WriteLine($"unknown option {args[i]}");
@@ -52,5 +54,6 @@ namespace Host
         public string[] Plugins = Array.Empty<string>();
         public string PlayerName = "Hero";
         public float FrameTime = 0.1f;
+        public bool LateItems;
     }
 }

@@ -125,6 +125,18 @@ namespace Fatty.Tests
         }
 
         [Fact]
+        public void AnEmptyItemDatabaseAtZNetSceneDefersTheScanToTheSpawn()
+        {
+            using var run = new HostRun { Options = "--late-items" };
+            Write(run, "{\"DataVersion\":5,\"Foods\":[{\"PrefabName\":\"Honey\",\"Category\":\"Fish\"}]}");
+            run.Set("2 - Core", "Rebuild Food Data", "true");
+            string output = run.Run();
+            Assert.Contains("ObjectDB not populated yet; deferring food scan until player spawn.", output);
+            Assert.Contains("Fatty food scan complete: 25 food item(s) catalogued (data saved, rebuilt on request).", output);
+            Assert.Equal("Sweet", Foods(run)["Honey"]);
+        }
+
+        [Fact]
         public void CuisineDishesKeepTheirFixedCategoriesAndDrinkFlags()
         {
             using var run = new HostRun { Options = "--plugins cuisine" };
