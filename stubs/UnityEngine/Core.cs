@@ -77,7 +77,6 @@ namespace UnityEngine
             else obj._destroyed = true;
         }
 
-
         internal static void CallMessage(object target, string method)
         {
             MethodInfo m = FindMessage(target.GetType(), method);

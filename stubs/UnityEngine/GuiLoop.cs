@@ -171,7 +171,7 @@ namespace UnityEngine
             Vector2 guiMouse = new Vector2(m.x, Screen.height - m.y);
             GuiState.BeginPass(Matrix4x4.identity);
             int clicks = type == EventType.MouseDown || type == EventType.MouseUp ? 1 : 0;
-            Event.current = new Event(type, Matrix4x4.identity.Unapply(guiMouse), 0, clicks);
+            Event.current = new Event(type, guiMouse, 0, clicks);
             List<DrawCall> recording = type == EventType.Repaint ? new List<DrawCall>() : null;
             GuiState.Recording = recording;
             try
