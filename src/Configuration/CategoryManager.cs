@@ -58,9 +58,9 @@ namespace Fatty.Configuration
         // In-memory mirror of what's persisted to Fatty_FoodData.json
         public static List<FoodData> AllFoodData { get; private set; } = new List<FoodData>();
 
-        private static string ConfigPath =>
+        private static string FoodDataPath =>
             Path.Combine(Paths.ConfigPath, "Fatty_FoodData.json");
-        private static string BackupPath => ConfigPath + ".bak";
+        private static string BackupPath => FoodDataPath + ".bak";
 
         /// <summary>
         /// Loads Fatty_FoodData.json if it exists; otherwise generates the default categories in memory.
@@ -68,7 +68,7 @@ namespace Fatty.Configuration
         /// </summary>
         public static void Init()
         {
-            if (File.Exists(ConfigPath))
+            if (File.Exists(FoodDataPath))
             {
                 Load();
             }
@@ -291,7 +291,7 @@ namespace Fatty.Configuration
                 AllFoodData.Clear();
 
                 NeedsReclassify = false;
-                int dataVersion = ReadFile(File.ReadAllText(ConfigPath));
+                int dataVersion = ReadFile(File.ReadAllText(FoodDataPath));
 
                 // Registered for every loaded entry, even when the file is about to be migrated.
                 foreach (FoodData food in AllFoodData)
@@ -342,7 +342,7 @@ namespace Fatty.Configuration
         {
             try
             {
-                File.Copy(ConfigPath, BackupPath, overwrite: true);
+                File.Copy(FoodDataPath, BackupPath, overwrite: true);
                 FattyPlugin.Instance.Log.LogWarning(
                     $"Fatty: migrating Fatty_FoodData.json from data version {fromVersion} to {CurrentDataVersion}. " +
                     "Every food will be re-categorized, so any hand-edited categories WILL be overwritten - your previous file has been backed up to Fatty_FoodData.json.bak.");
@@ -368,8 +368,8 @@ namespace Fatty.Configuration
         {
             try
             {
-                if (File.Exists(ConfigPath))
-                    File.Copy(ConfigPath, BackupPath, overwrite: true);
+                if (File.Exists(FoodDataPath))
+                    File.Copy(FoodDataPath, BackupPath, overwrite: true);
             }
             catch (Exception e)
             {
@@ -402,7 +402,7 @@ namespace Fatty.Configuration
                     Foods = AllFoodData,
                 };
                 string json = JsonConvert.SerializeObject(file, Formatting.Indented);
-                File.WriteAllText(ConfigPath, json);
+                File.WriteAllText(FoodDataPath, json);
                 FattyPlugin.Instance.Log.LogInfo("Successfully updated Fatty_FoodData.json");
             }
             catch (Exception e)

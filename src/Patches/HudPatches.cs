@@ -544,7 +544,7 @@ namespace Fatty.Patches
                 _stackSeen.Clear();
 
                 // Every stat number below comes from PlayerPatches.ComputeContribution.
-                bool decay = ConfigManager.noFoodDecay.Value;
+                bool noDecay = ConfigManager.noFoodDecay.Value;
                 // Read once per frame and passed to every ComputeContribution call, so all foods
                 // in a frame use the same settings.
                 float multiplier = FoodDuration.GetMultiplier();
@@ -566,7 +566,7 @@ namespace Fatty.Patches
                         // Computed for every food, including those merged into an existing group,
                         // and appended to that group's Members below.
                         var contribution = PlayerPatches.ComputeContribution(food, _stackSeen,
-                            decay, multiplier, healthBenefit, staminaBenefit, eitrBenefit);
+                            noDecay, multiplier, healthBenefit, staminaBenefit, eitrBenefit);
 
                         FoodGroup group;
                         // Example: foods A, B, A give two groups, A with Count 2 at index 0 and B
@@ -640,7 +640,7 @@ namespace Fatty.Patches
                     // Each array is bounds-checked on its own, since _countLabels and _slotRoots
                     // can differ in length from the HUD arrays.
                     var icon = i < ___m_foodIcons.Length ? ___m_foodIcons[i] : null;
-                    var bg = i < ___m_foodBars.Length ? ___m_foodBars[i] : null;
+                    var bar = i < ___m_foodBars.Length ? ___m_foodBars[i] : null;
                     var time = i < ___m_foodTime.Length ? ___m_foodTime[i] : null;
                     var countLabel = _countLabels != null && i < _countLabels.Length ? _countLabels[i] : null;
 
@@ -650,7 +650,7 @@ namespace Fatty.Patches
 
                     // The icon paints the group's representative, the time label the group's active time.
                     if (icon != null) SetActiveSafe(icon.transform, used);
-                    if (bg != null) SetActiveSafe(bg.transform, used);
+                    if (bar != null) SetActiveSafe(bar.transform, used);
                     if (time != null) SetActiveSafe(time.transform, used);
 
                     if (used)
@@ -748,9 +748,9 @@ namespace Fatty.Patches
                                      hash == SynergyEffects.LumberjackHash;
                     if (!isOurIcon)
                     {
-                        foreach (int itemHash in DrinkBuffs.AllHashes)
+                        foreach (int drinkHash in DrinkBuffs.AllHashes)
                         {
-                            if (hash == itemHash) { isOurIcon = true; break; }
+                            if (hash == drinkHash) { isOurIcon = true; break; }
                         }
                     }
                     if (!isOurIcon) continue;

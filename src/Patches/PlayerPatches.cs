@@ -516,8 +516,8 @@ namespace Fatty.Patches
                 // These two start from the same base totals but collect only unscaled, decayed
                 // values from the first three distinct foods, giving RegenScaling a second figure
                 // alongside the modded totals.
-                float staminaForUpdateFood = stamina;
-                float eitrForUpdateFood = eitr;
+                float refStamina = stamina;
+                float refEitr = eitr;
 
                 bool noDecay = ConfigManager.noFoodDecay.Value;
                 float durationMultiplier = FoodDuration.GetMultiplier();
@@ -532,7 +532,7 @@ namespace Fatty.Patches
                 // A single seen dictionary covers the whole pass, so each entry's stack index
                 // depends on how many earlier entries share its name.
                 Dictionary<string, int> seen = new Dictionary<string, int>();
-                int foodSlotCount = 0;
+                int distinctFoodCount = 0;
 
                 foreach (Player.Food food in ___m_foods)
                 {
@@ -543,11 +543,11 @@ namespace Fatty.Patches
 
                     ItemDrop.ItemData.SharedData shared = food.m_item.m_shared;
                     FoodContribution con = ComputeContribution(food, seen, noDecay, durationMultiplier, hpBenefit, staminaBenefit, eitrBenefit);
-                    // foodSlotCount counts distinct names in list order; the first copy of a
+                    // distinctFoodCount counts distinct names in list order; the first copy of a
                     // fourth distinct dish brings it to 4.
                     if (con.StackIndex == 0)
                     {
-                        foodSlotCount++;
+                        distinctFoodCount++;
                     }
 
                     foodHp += con.Hp;
@@ -559,12 +559,12 @@ namespace Fatty.Patches
                     foodHp += DrinkBuffs.GetMaxHealthBonus(con.Name, con.Multiplier);
 
                     // Regen scaling only counts the first copy of the first three distinct foods.
-                    if (con.StackIndex == 0 && foodSlotCount <= 3)
+                    if (con.StackIndex == 0 && distinctFoodCount <= 3)
                     {
                         // Example: with first copies of A, B, C and D in that order, only A, B and
                         // C are added here; D and a second A are not.
-                        staminaForUpdateFood += shared.m_foodStamina * con.DecayFactor;
-                        eitrForUpdateFood += shared.m_foodEitr * con.DecayFactor;
+                        refStamina += shared.m_foodStamina * con.DecayFactor;
+                        refEitr += shared.m_foodEitr * con.DecayFactor;
                     }
                 }
 
@@ -573,9 +573,9 @@ namespace Fatty.Patches
                 eitr += foodEitr;
 
                 // The milestone eitr bonus is added to the finished eitr total just before
-                // RegenScaling receives it, so it is not part of eitrForUpdateFood.
+                // RegenScaling receives it, so it is not part of refEitr.
                 eitr += FoodMilestones.GetEitrBonus(__instance);
-                RegenScaling.Apply(__instance, stamina, staminaForUpdateFood, eitr, eitrForUpdateFood);
+                RegenScaling.Apply(__instance, stamina, refStamina, eitr, refEitr);
             }
             catch (Exception e)
             {
@@ -713,8 +713,8 @@ namespace Fatty.Patches
                         continue;
                     }
 
-                    int rank = NextStackIndex(seen, ResolvePrefabName(food));
-                    boostedRegen += food.m_item.m_shared.m_foodRegen * GetStackMultiplier(rank);
+                    int stackIndex = NextStackIndex(seen, ResolvePrefabName(food));
+                    boostedRegen += food.m_item.m_shared.m_foodRegen * GetStackMultiplier(stackIndex);
                 }
 
                 if (boostedRegen <= 0f)

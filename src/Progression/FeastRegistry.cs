@@ -214,21 +214,21 @@ namespace Fatty.Progression
 
         /// <summary>
         /// Returns the key with the strictly highest count, or null when the map is empty, all
-        /// counts are zero or the top count is shared. The variable named second holds the best
-        /// count so far; an equal value sets the tie flag and a larger one clears it. Example:
+        /// counts are zero or the top count is shared. An equal count sets the tie flag and a larger
+        /// one clears it. Example:
         /// {A:3, B:5, C:5} ends with best B at 5 and the tie flag set, so null; {A:5, B:2} returns
         /// A.
         /// </summary>
         private static string FavouriteOf(Dictionary<string, int> counts)
         {
             if (counts == null || counts.Count == 0) return null;
-            string best = null; int second = 0; bool duplicatedSecond = false;
+            string best = null; int bestCount = 0; bool topTied = false;
             foreach (var kvp in counts)
             {
-                if (kvp.Value > second)   { best = kvp.Key; second = kvp.Value; duplicatedSecond = false; }
-                else if (kvp.Value == second) duplicatedSecond = true;
+                if (kvp.Value > bestCount)   { best = kvp.Key; bestCount = kvp.Value; topTied = false; }
+                else if (kvp.Value == bestCount) topTied = true;
             }
-            return (second > 0 && !duplicatedSecond) ? best : null;
+            return (bestCount > 0 && !topTied) ? best : null;
         }
 
         /// <summary>Writes via a sibling temp file then swaps it in, so a reader never sees a half-written file.</summary>

@@ -441,8 +441,8 @@ namespace Fatty.Progression
             if (fish > 0)
             {
                 int tiers = TiersEarned(fish);
-                string speedCut = tiers >= 2 ? ", swim stamina reduced" : "";
-                parts.Add($"{CategoryFish}={fish}({tiers} tier(s)) -> swim speed{speedCut}");
+                string staminaNote = tiers >= 2 ? ", swim stamina reduced" : "";
+                parts.Add($"{CategoryFish}={fish}({tiers} tier(s)) -> swim speed{staminaNote}");
             }
 
             int produce = MilestoneStore.Get(counts, CategoryProduce);
@@ -455,11 +455,11 @@ namespace Fatty.Progression
             int total = SumAll(counts);
             if (total > 0)
             {
-                int fattyTiers = FatnessTiersEarned(total);
-                string fattyNote = fattyTiers >= 2
+                int fatnessTiers = FatnessTiersEarned(total);
+                string fatnessNote = fatnessTiers >= 2
                     ? ", health regen boosted"
                     : "";
-                parts.Add($"Fatness={total}({fattyTiers} tier(s)) -> +{FatnessBonus(counts):0.#} HP{fattyNote}");
+                parts.Add($"Fatness={total}({fatnessTiers} tier(s)) -> +{FatnessBonus(counts):0.#} HP{fatnessNote}");
             }
 
             // Categories with no meals are left out, so an empty list means every count is zero or

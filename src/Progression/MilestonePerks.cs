@@ -210,13 +210,13 @@ public static class MilestonePerks
  
         if (_meatSkill != null)
         {
-            float perk = Configuration.ConfigManager.milestoneTier2MeatSkill.Value;
+            float skillBonus = Configuration.ConfigManager.milestoneTier2MeatSkill.Value;
             // Both skill slots are set to the same value on every call. A config change to the
             // meat value therefore applies to swords and axes equally.
             _meatSkill.m_skillLevel = Skills.SkillType.Swords;
-            _meatSkill.m_skillLevelModifier = perk;
+            _meatSkill.m_skillLevelModifier = skillBonus;
             _meatSkill.m_skillLevel2 = Skills.SkillType.Axes;
-            _meatSkill.m_skillLevelModifier2 = perk;
+            _meatSkill.m_skillLevelModifier2 = skillBonus;
         }
  
         // (1 + PerkValue) as a multiplier.
@@ -290,19 +290,19 @@ public static class MilestonePerks
         // The player's active effect is a separate instance found by the template's hash. The
         // template itself is never attached to the player.
         int hash = template.NameHash();
-        StatusEffect? has = seman.GetStatusEffect(hash);
+        StatusEffect? active = seman.GetStatusEffect(hash);
  
         // If the effect is neither qualified nor present, nothing happens. If it is present but
         // not an SE_Stats, it is left as it is.
-        if (qualified && has == null)
+        if (qualified && active == null)
         {
             seman.AddStatusEffect(hash, true);
         }
-        else if (!qualified && has != null)
+        else if (!qualified && active != null)
         {
             seman.RemoveStatusEffect(hash);
         }
-        else if (qualified && has is SE_Stats existing)
+        else if (qualified && active is SE_Stats existing)
         {
             RefreshTunables(template, existing);
         }

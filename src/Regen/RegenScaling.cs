@@ -23,7 +23,7 @@ namespace Fatty.Regen
 
         private class Baseline
         {
-            public bool Has;
+            public bool Captured;
             public float StaminaBase;
             public float EitrBase;
             // Values WE wrote last time. If the game later writes different values, the
@@ -45,11 +45,11 @@ namespace Fatty.Regen
             // A field that no longer holds the last written value was changed by the game, and
             // that value becomes the new base: base 5 written as 7.5, then set by the game to 6,
             // gives base 6.
-            if (!baseline.Has || !Mathf.Approximately(player.m_staminaRegen, baseline.StaminaWritten))
+            if (!baseline.Captured || !Mathf.Approximately(player.m_staminaRegen, baseline.StaminaWritten))
                 baseline.StaminaBase = player.m_staminaRegen;
-            if (!baseline.Has || !Mathf.Approximately(player.m_eiterRegen, baseline.EitrWritten))
+            if (!baseline.Captured || !Mathf.Approximately(player.m_eiterRegen, baseline.EitrWritten))
                 baseline.EitrBase = player.m_eiterRegen;
-            baseline.Has = true;
+            baseline.Captured = true;
 
             // A configured maximum below 1 is raised to 1, which turns scaling off rather than
             // shrinking regen.
@@ -73,7 +73,7 @@ namespace Fatty.Regen
         // Puts back the unscaled values, unless the game has already overwritten ours.
         private static void Restore(Player player)
         {
-            if (!_state.TryGetValue(player, out Baseline baseline) || !baseline.Has) return;
+            if (!_state.TryGetValue(player, out Baseline baseline) || !baseline.Captured) return;
             if (Mathf.Approximately(player.m_staminaRegen, baseline.StaminaWritten))
                 player.m_staminaRegen = baseline.StaminaBase;
             if (Mathf.Approximately(player.m_eiterRegen, baseline.EitrWritten))

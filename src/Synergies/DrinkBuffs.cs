@@ -164,7 +164,7 @@ namespace Fatty.Synergies
         private static void ApplyConfigValues()
         {
             // One config value is the skill-level bonus for both skills of every category effect.
-            float regenLevel = ConfigManager.drinkBuffSkillLevels.Value;
+            float skillLevelBonus = ConfigManager.drinkBuffSkillLevels.Value;
 
             // Better magic: Eitr regen + the two caster skills.
             if (_byCategory.TryGetValue("Eitr", out SE_Stats arcane))
@@ -173,18 +173,18 @@ namespace Fatty.Synergies
                 // and nearly stops regeneration, while 1.5 passes through unchanged.
                 arcane.m_eitrRegenMultiplier = Mathf.Max(0.01f, ConfigManager.drinkBuffEitrRegen.Value);
                 arcane.m_skillLevel = Skills.SkillType.ElementalMagic;
-                arcane.m_skillLevelModifier = regenLevel;
+                arcane.m_skillLevelModifier = skillLevelBonus;
                 arcane.m_skillLevel2 = Skills.SkillType.BloodMagic;
-                arcane.m_skillLevelModifier2 = regenLevel;
+                arcane.m_skillLevelModifier2 = skillLevelBonus;
             }
 
             // Better weapon handling: swords and axes.
             if (_byCategory.TryGetValue("Meat", out SE_Stats warrior))
             {
                 warrior.m_skillLevel = Skills.SkillType.Swords;
-                warrior.m_skillLevelModifier = regenLevel;
+                warrior.m_skillLevelModifier = skillLevelBonus;
                 warrior.m_skillLevel2 = Skills.SkillType.Axes;
-                warrior.m_skillLevelModifier2 = regenLevel;
+                warrior.m_skillLevelModifier2 = skillLevelBonus;
             }
 
             // Better movement: stamina regen + run + jump.
@@ -192,18 +192,18 @@ namespace Fatty.Synergies
             {
                 revelers.m_staminaRegenMultiplier = Mathf.Max(0.01f, ConfigManager.drinkBuffStaminaRegen.Value);
                 revelers.m_skillLevel = Skills.SkillType.Run;
-                revelers.m_skillLevelModifier = regenLevel;
+                revelers.m_skillLevelModifier = skillLevelBonus;
                 revelers.m_skillLevel2 = Skills.SkillType.Jump;
-                revelers.m_skillLevelModifier2 = regenLevel;
+                revelers.m_skillLevelModifier2 = skillLevelBonus;
             }
 
             // Better fishing: swim (via the SE itself) + the Swim and Fishing skills.
             if (_byCategory.TryGetValue("Fish", out SE_Stats seafarers))
             {
                 seafarers.m_skillLevel = Skills.SkillType.Swim;
-                seafarers.m_skillLevelModifier = regenLevel;
+                seafarers.m_skillLevelModifier = skillLevelBonus;
                 seafarers.m_skillLevel2 = Skills.SkillType.Fishing;
-                seafarers.m_skillLevelModifier2 = regenLevel;
+                seafarers.m_skillLevelModifier2 = skillLevelBonus;
             }
 
             // Drunk: more damage and stagger resistance, but a blocking penalty.
