@@ -315,7 +315,7 @@ namespace Fatty.Configuration
                 "How many DIFFERENT drinks you can have at once, in slots of their own that food " +
                 "can't take. 1 = default. Each drink category you hold grants its own draught. " +
                 "0 = no drink slots: drinks share the food slots like any food (they still grant " +
-                "their draught).", 0, 4);
+                "their draught).", 0, MaxDrinkSlotsSetting);
 
             // No range and no numbers, so the generic bool path of BindSynced is used.
             allowPukeButton = BindSynced(config, "2 - Core", "Allow Puke Button", true,
@@ -665,7 +665,7 @@ namespace Fatty.Configuration
             // Seconds, range-checked at bind time like the other int settings.
             feastExportIntervalSeconds = BindSynced(config, "11 - Feast Export", "Feast Export Interval Seconds", 60,
                 "How often the server rewrites the export file, in seconds. 60 = default. "
-                + "Only matters when Enable Feast Export is on.", 10, MaxFoodSlotsSetting * 360);
+                + "Only matters when Enable Feast Export is on.", 10, 3600);
 
             // Seconds in 30..3600, so requests are never more often than every 30 seconds.
             feastSyncIntervalSeconds = BindSynced(config, "11 - Feast Export", "Feast Sync Interval Seconds", 300,

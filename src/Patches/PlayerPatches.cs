@@ -559,7 +559,7 @@ namespace Fatty.Patches
                     foodHp += DrinkBuffs.GetMaxHealthBonus(con.Name, con.Multiplier);
 
                     // Regen scaling only counts the first copy of the first three distinct foods.
-                    if (con.StackIndex == 0 && distinctFoodCount <= 3)
+                    if (con.StackIndex == 0 && distinctFoodCount <= VanillaFoodSlots)
                     {
                         // Example: with first copies of A, B, C and D in that order, only A, B and
                         // C are added here; D and a second A are not.
@@ -897,7 +897,7 @@ namespace Fatty.Patches
 
                 // A rejection by the eat rules hands control back to vanilla instead of forcing
                 // false; only acceptance overrides vanilla's result.
-                if (!CanAddFood(__instance.GetFoods(), item, out string blockMessage))
+                if (!CanAddFood(__instance.GetFoods(), item, out _))
                 {
                     return true;
                 }
@@ -926,7 +926,7 @@ namespace Fatty.Patches
 
                 // The recheck means a full drink slot leaves the consumed drink without an entry,
                 // and EatFood's block message is never shown for it.
-                if (!CanAddFood(__instance.GetFoods(), item, out string blockMessage))
+                if (!CanAddFood(__instance.GetFoods(), item, out _))
                 {
                     return;
                 }

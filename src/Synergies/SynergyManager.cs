@@ -25,7 +25,7 @@ namespace Fatty.Synergies
             try
             {
                 if (__instance == null) return;
-                SEMan seman = ((Character)__instance).GetSEMan();
+                SEMan seman = __instance.GetSEMan();
                 if (seman == null) return;
 
                 bool enabled = ConfigManager.enableSynergies.Value;
