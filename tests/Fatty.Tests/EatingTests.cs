@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Fatty.Tests
 {
-    // Eating, stacking and the stomach's stats, typed into the host (issue 3).
+    // Eating, stacking and the stomach's stats, typed into the host.
     public class EatingTests
     {
         private static string[] Foods(string output, string name) => HostRun.Lines(output, "food " + name + " ");

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Fatty.Tests
 {
-    // Issue 9: the server feast export (ZNet patches + FeastRegistry), the client's answer, the
+    // The server feast export (ZNet patches + FeastRegistry), the client's answer, the
     // ServerSync registration and the renamed-key migration, all through the host.
     public class ExportTests
     {

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Fatty.Tests
 {
-    // Issue 4: the food data file, the item scanner, the rebuild switch, the cuisine add-on and the
+    // The food data file, the item scanner, the rebuild switch, the cuisine add-on and the
     // one name for produce, each through the host's start.
     public class FoodDataTests
     {

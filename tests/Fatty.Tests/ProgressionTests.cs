@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Fatty.Tests
 {
-    // Issue 5: the lifetime feast log, the category/Fatness milestones, the milestone perks and the
+    // The lifetime feast log, the category/Fatness milestones, the milestone perks and the
     // count rebuild, all driven through the host (a second Run is a new spawn of the same player).
     public class ProgressionTests
     {

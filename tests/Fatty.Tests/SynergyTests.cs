@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Fatty.Tests
 {
-    // Issue 6: synergies, drink draughts, Drunk, the effect ceiling, the drunk blur and the status
+    // Synergies, drink draughts, Drunk, the effect ceiling, the drunk blur and the status
     // icons, driven through the host. Short durations come from Food Duration Multiplier 0.1.
     public class SynergyTests
     {
